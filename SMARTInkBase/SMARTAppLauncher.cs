@@ -20,11 +20,16 @@ namespace SMARTInkWindowTracker
         }
 
         /// <summary>
-        /// Starts the ink tool, which is installed beside the running program.
+        /// Starts the ink tool, which is installed beside the running program; where it is not
+        /// installed, that is traced.
         /// </summary>
         public static void StartSMARTInk()
         {
-            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SMARTInkExecutable));
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SMARTInkExecutable);
+            if (File.Exists(path))
+                Process.Start(path);
+            else
+                Trace.WriteLine("Not installed: " + path, "SMARTAppLauncher.StartSMARTInk");
         }
 
         public static string GetHelpURL(string topic)

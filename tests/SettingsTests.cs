@@ -22,10 +22,10 @@ namespace Tests
             }
             finally
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Settings.BaseKey, true))
+                foreach (string keyName in new[] { Settings.BaseKey, Settings.BaseKey + @"\SMART Note" })
                 {
-                    key.DeleteValue("TestValue", false);
-                    key.DeleteSubKey("SMART Note", false);
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName, true))
+                        key.DeleteValue("TestValue", false);
                 }
             }
         }
