@@ -26,6 +26,7 @@ namespace Tests
             Assert.True(DaltaTor.AllowedZoom(25));
             Assert.True(DaltaTor.AllowedZoom(50000));
             Assert.True(DaltaTor.AllowedZoom(137.5));
+            Assert.True(DaltaTor.AllowedZoom(DaltaTor.DefaultZoomValue));
             Assert.False(DaltaTor.AllowedZoom(24.99));
             Assert.False(DaltaTor.AllowedZoom(50000.01));
         }

@@ -8,7 +8,7 @@ namespace FenvoRo
         /// <summary>
         /// The default zoom factor value for the view in per-cent (%)
         /// </summary>
-        public const double DefaultZoomValue = 0.0;
+        public const double DefaultZoomValue = 100.0;
         /// <summary>
         /// Highlighter alpha value (0-255)
         /// </summary>

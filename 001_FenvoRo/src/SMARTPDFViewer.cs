@@ -33,6 +33,7 @@ namespace FenvoRo
 
         #region Fields
         private AnnotType _annotationType = AnnotType.Other;
+        private AnnotType _selectedAnnotationType = AnnotType.Other;
 
         private readonly Dictionary<int, int> _cur_pen_page = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> _is_start_ink = new Dictionary<int, bool>();
@@ -66,20 +67,21 @@ namespace FenvoRo
         #region Public Methods
         public bool OpenDocument(string filename)
         {
+            PDFDoc newDoc = null;
             try
             {
                 PDFDoc prevDoc = GetDoc();
                 try
                 {
-                    m_pdfdoc = new PDFDoc(filename);
+                    newDoc = new PDFDoc(filename);
                 }
                 catch (Exception)
                 {
-                    // until this time, M_pdfDoc could not be opened as PDF (that quick test isn't 
+                    // until this time, newDoc could not be opened as PDF (that quick test isn't 
                     // infallible), thus we attempt to load it as image 
-                    m_pdfdoc = OpenImage(filename);
+                    newDoc = OpenImage(filename);
 
-                    if (m_pdfdoc == null)
+                    if (newDoc == null)
                     {
                         if (!IsReadPermissionGranted(filename))
                         {
@@ -94,8 +96,9 @@ namespace FenvoRo
                 }
 
 
-                if (!m_pdfdoc.InitSecurityHandler())
+                if (!newDoc.InitSecurityHandler())
                 {
+                    newDoc.Dispose();
                     if (OnLibraryError != null)
                         OnLibraryError(ViewerErrors.ERROR_SECURITY, "Security error with file: " + filename);
 
@@ -107,16 +110,19 @@ namespace FenvoRo
                 //Set the Background for the image Viewer to Gray
                 SetBackgroundColor(Colors.Gray);
 
-                if (m_pdfdoc.GetPageCount() > 2000)
+                if (newDoc.GetPageCount() > 2000)
                     SetPagePresentationMode(PagePresentationMode.e_single_page);
-                SetDoc(m_pdfdoc);
+                SetDoc(newDoc);
+                m_pdfdoc = newDoc;
                 m_openedFilename = filename;
 
                 if (prevDoc != null) prevDoc.Dispose();
             }
             catch (Exception)
             {
-                m_pdfdoc = null;
+                if (newDoc != null && newDoc != GetDoc())
+                    newDoc.Dispose();
+                m_pdfdoc = GetDoc();
                 if (OnLibraryError != null)
                     OnLibraryError(ViewerErrors.ERROR_SECURITY, "Security error with file: " + filename);
                 return false;
@@ -298,6 +304,7 @@ namespace FenvoRo
                 {
                     //unlock the document
                     tempDoc.Unlock();
+                    tempDoc.Dispose();
                     return null;
                 }
                 //unlock the document
@@ -449,7 +456,7 @@ namespace FenvoRo
             get { return _annotationType; }
             set
             {
-                _annotationType = value;
+                _annotationType = _selectedAnnotationType = value;
                 if (_annotationType == AnnotType.Pointer)
                     SetToolMode(ToolMode.Pan);
                 else if (_annotationType == AnnotType.Pen || _annotationType == AnnotType.Eraser)
@@ -944,7 +951,8 @@ namespace FenvoRo
                             {
                                 string extension = System.IO.Path.GetExtension(fileName);
 
-                                if (extension.ToLower() != ".exe" && extension.ToLower() != ".bat")
+                                string[] openableExtensions = { ".pdf", ".txt", ".rtf", ".docx", ".xlsx", ".pptx", ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".tif", ".tiff", ".mp3", ".wav", ".mp4", ".wmv" };
+                                if (Array.IndexOf(openableExtensions, extension.ToLower()) >= 0)
                                 {
                                     string tempDirectory = System.IO.Path.GetTempPath();
                                     string filePath = System.IO.Path.Combine(tempDirectory, fileNameWithoutPath);
@@ -980,6 +988,7 @@ namespace FenvoRo
             if (e.StylusDevice == null)
             {
                 isHandled = true;
+                _annotationType = _selectedAnnotationType;
                 if (_annotationType == AnnotType.Pen || _annotationType == AnnotType.Eraser)
                 {
                     System.Windows.Point pt = e.MouseDevice.GetPosition(this);
@@ -1050,8 +1059,7 @@ namespace FenvoRo
         protected override void OnStylusDown(StylusDownEventArgs e)
         {
             SMARTInkBase.SBSDK.InputType inputType = HIDHelper.GetInputTypeFromStylusDown(e);
-            if (inputType == SMARTInkBase.SBSDK.InputType.Eraser)
-                _annotationType = AnnotType.Eraser;
+            _annotationType = inputType == SMARTInkBase.SBSDK.InputType.Eraser ? AnnotType.Eraser : _selectedAnnotationType;
             if (_annotationType == AnnotType.Pen || _annotationType == AnnotType.Eraser)
             {
                 StylusPointCollection stylusPoints = e.GetStylusPoints(this);

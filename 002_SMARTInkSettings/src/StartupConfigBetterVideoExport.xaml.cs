@@ -355,7 +355,7 @@ namespace SMARTInkSettings
             if (_bIsSMARTInkRunning == true)
             {
                 SMARTInkClient client = SettingsDialog.Client;
-                ISMARTInkClientEx clientEx = client.GetSMARTInkClientEx();
+                ISMARTInkClientEx clientEx = client != null ? client.GetSMARTInkClientEx() : null;
 
                 // Shutdown is sent only through the extended client; with no connection, nothing
                 // is sent and nothing is logged.
