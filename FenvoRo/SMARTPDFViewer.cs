@@ -365,7 +365,7 @@ namespace FenvoRo
         {
             base.OnContentMouseWheel(obj, e);
             //check its within acceptable range
-            if (!DaltaTor.AllowedZoom(GetZoom() * 100))
+            if (!ViewerConstants.AllowedZoom(GetZoom() * 100))
             {
                 if (GetZoom() * 100 < 25)
                 {

@@ -23,12 +23,12 @@ namespace Tests
         [Fact]
         public void AllowedZoomKeepsBothBoundsAndRefusesWhatLiesOutside()
         {
-            Assert.True(DaltaTor.AllowedZoom(25));
-            Assert.True(DaltaTor.AllowedZoom(50000));
-            Assert.True(DaltaTor.AllowedZoom(137.5));
-            Assert.True(DaltaTor.AllowedZoom(DaltaTor.DefaultZoomValue));
-            Assert.False(DaltaTor.AllowedZoom(24.99));
-            Assert.False(DaltaTor.AllowedZoom(50000.01));
+            Assert.True(ViewerConstants.AllowedZoom(25));
+            Assert.True(ViewerConstants.AllowedZoom(50000));
+            Assert.True(ViewerConstants.AllowedZoom(137.5));
+            Assert.True(ViewerConstants.AllowedZoom(ViewerConstants.DefaultZoomValue));
+            Assert.False(ViewerConstants.AllowedZoom(24.99));
+            Assert.False(ViewerConstants.AllowedZoom(50000.01));
         }
     }
 }

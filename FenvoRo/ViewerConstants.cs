@@ -3,7 +3,7 @@ namespace FenvoRo
     /// <summary>
     /// Zoom values here are per-cent, so 100 means actual size.
     /// </summary>
-    public class DaltaTor
+    public class ViewerConstants
     {
         /// <summary>
         /// The default zoom factor value for the view in per-cent (%)
