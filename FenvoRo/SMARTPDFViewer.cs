@@ -144,7 +144,7 @@ namespace FenvoRo
                 Image image = Image.Create(newDoc, filename);
                 pdftron.PDF.Rect crop = new pdftron.PDF.Rect();
 
-                pdftron.PDF.Rect imageRect = new pdftron.PDF.Rect(0, 0, (double)image.GetImageWidth(), (double)image.GetImageHeight());
+                pdftron.PDF.Rect imageRect = new pdftron.PDF.Rect(0, 0, image.GetImageWidth(), image.GetImageHeight());
                 double ratio;
                 if ((imageRect.Height() / imageRect.Width()) > 1)
                 {
@@ -367,7 +367,7 @@ namespace FenvoRo
             //check its within acceptable range
             if (!ViewerConstants.AllowedZoom(GetZoom() * 100))
             {
-                if (GetZoom() * 100 < 25)
+                if (GetZoom() * 100 < (double)ViewerConstants.ZoomSteps.ZMin)
                 {
                     SetZoom(.25);
                 }
@@ -710,8 +710,6 @@ namespace FenvoRo
 
             if (_cur_erasing_page < 1)
                 return;
-
-            //## Part I: Initiate Erasing
 
             if (_freehand_markup != null && _freehand_markup.ContainsKey(_cur_erasing_page))
             {

@@ -163,8 +163,7 @@ namespace SMARTInkSettings
         /// <param name="bIsSMARTInkRunning"></param>
         private void TranslateUI(bool bIsSMARTInkRunning)
         {
-            bool rtol = false;
-            rtol = LocalizationUtils.GetInstance().CheckLangRtoL();
+            bool rtol = LocalizationUtils.GetInstance().CheckLangRtoL();
             FlowDirection = ( rtol ? FlowDirection.RightToLeft : FlowDirection.LeftToRight);
 
             txtLaunchAtStartup.Text = StringConstants.STR_SETTINGS_LAUNCH_LOGIN_TITLE;
@@ -202,7 +201,7 @@ namespace SMARTInkSettings
             {
                 IsChanged = true;
 
-                string thisButton = ((CheckBox)sender).Name.ToString();
+                string thisButton = ((CheckBox)sender).Name;
                 switch (thisButton)
                 {
                     case "chkHideToolbars":
